@@ -11,6 +11,7 @@ using JetBrains.Annotations;
 using Stingray.PropertyDescriptors;
 using Stingray.ViewModel;
 using Stingray.ViewModel.Undo;
+using PropertyDescriptor = Stingray.PropertyDescriptors.PropertyDescriptor;
 
 namespace Stingray.PropertyEditor
 {
@@ -613,6 +614,24 @@ namespace Stingray.PropertyEditor
             // Setting the property goes through ConsensusValue, so a paste gets undo and
             // view-state restore like any other edit.
             ConsensusValue = value;
+        }
+
+        private bool CanResetToDefaults()
+        {
+            // A reset is offered only when the property can be edited and some object is away
+            // from its default.
+            return !IsReadOnly && IsNonDefaultValue;
+        }
+
+        private void ResetToDefaults()
+        {
+            Trace.Assert(CanResetToDefaults());
+
+            // Each object gets its own default, as IsNonDefaultValue compares, and the reset is
+            // one undo step with view-state restore like any other edit.
+            var default_values = (from o in _objects
+                                  select PropertyDescriptor.GetDefaultValue(o)).ToReadOnlyList();
+            SetPropertyValuesWithUndo(CurrentValues, default_values);
         }
 
         /// <summary>
