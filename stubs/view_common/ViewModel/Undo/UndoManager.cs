@@ -17,12 +17,12 @@ namespace Stingray.ViewModel.Undo
             {
                 return;
             }
-            if (_undoing)
+            if (_replaying == _undo_steps)
             {
                 _redo_steps.Push(Tuple.Create(name, undo_action));
                 return;
             }
-            if (!_redoing)
+            if (_replaying == null)
             {
                 _redo_steps.Clear();
             }
@@ -34,31 +34,24 @@ namespace Stingray.ViewModel.Undo
         /// </summary>
         public string UndoActionName => _undo_steps.Count == 0 ? null : _undo_steps.Peek().Item1;
 
-        public void Undo()
-        {
-            if (_undo_steps.Count == 0)
-            {
-                return;
-            }
-            _undoing = true;
-            try { _undo_steps.Pop().Item2(); }
-            finally { _undoing = false; }
-        }
+        public void Undo() => Replay(_undo_steps);
 
-        public void Redo()
+        public void Redo() => Replay(_redo_steps);
+
+        private void Replay(Stack<Tuple<string, Action>> steps)
         {
-            if (_redo_steps.Count == 0)
+            if (steps.Count == 0)
             {
                 return;
             }
-            _redoing = true;
-            try { _redo_steps.Pop().Item2(); }
-            finally { _redoing = false; }
+            _replaying = steps;
+            try { steps.Pop().Item2(); }
+            finally { _replaying = null; }
         }
 
         internal int _suppressions;
-        private bool _undoing;
-        private bool _redoing;
+        // The steps that Undo or Redo is running, else null.
+        private Stack<Tuple<string, Action>> _replaying;
         private readonly Stack<Tuple<string, Action>> _undo_steps = new Stack<Tuple<string, Action>>();
         private readonly Stack<Tuple<string, Action>> _redo_steps = new Stack<Tuple<string, Action>>();
     }
