@@ -58,7 +58,11 @@ namespace Stingray.PropertyEditor
                 // hierarchy is rebuilt in OnObjectPropertyChanged.
                 objects.Select(x => PropertyPathUtils.GetValue(
                     x, property_owner_path)).OfType<INotifyPropertyChanged>().ForEach(
-                        x => x.PropertyChanged += OnObjectPropertyChanged);
+                        x =>
+                        {
+                            x.PropertyChanged += OnObjectPropertyChanged;
+                            _watched_owners.Add(x);
+                        });
             }
 
             //
@@ -102,10 +106,15 @@ namespace Stingray.PropertyEditor
                 return;
             }
 
-            // We need to reset ourselves.
+            // We need to reset ourselves. The replaced children stop watching the objects, so
+            // they no longer handle or rebuild on their changes.
             _child_properties
                 .Values
-                .ForEach(x => x.PropertyValuesChanged -= ChildPropertyOnPropertyValuesChanged);
+                .ForEach(x =>
+                {
+                    x.PropertyValuesChanged -= ChildPropertyOnPropertyValuesChanged;
+                    x.StopWatching();
+                });
 
             // The child set can depend on the current value, so the children are rebuilt rather
             // than patched. The rebuilt children are keyed by descriptor name, and ToDictionary
@@ -124,6 +133,16 @@ namespace Stingray.PropertyEditor
             // Bindings to ChildProperties must be told, because the dictionary instance itself has
             // been replaced.
             RaisePropertyChanged(() => ChildProperties);
+        }
+
+        private void StopWatching()
+        {
+            // The owners watched at construction are released, even if the owner path now leads
+            // to a replaced value.
+            _watched_owners.ForEach(x => x.PropertyChanged -= OnObjectPropertyChanged);
+            _objects.OfType<INotifyPropertyChanged>().ForEach(
+                x => x.PropertyChanged -= ObservableObjectOnPropertyChanged);
+            _child_properties.Values.ForEach(x => x.StopWatching());
         }
 
         private void ChildPropertyOnPropertyValuesChanged(
@@ -698,6 +717,10 @@ namespace Stingray.PropertyEditor
 
         [NotNull]
         private readonly ReadOnlyCollection<object> _objects;
+
+        [NotNull]
+        private readonly List<INotifyPropertyChanged> _watched_owners =
+            new List<INotifyPropertyChanged>();
 
         [NotNull]
         private Dictionary<string, PropertyConsensus> _child_properties;

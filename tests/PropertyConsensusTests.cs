@@ -124,10 +124,14 @@ namespace Stingray.PropertyEditor.Tests
             var old_children = consensus.ChildProperties;
             var changed = new List<string>();
             consensus.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+            var old_child_changed = false;
+            old_children["X"].PropertyChanged += (sender, e) => old_child_changed = true;
             boxes[0].Transform = new Transform { X = 3 };
             boxes[0].Raise("Transform");
             Assert.Contains("ChildProperties", changed);
             Assert.NotSame(old_children, consensus.ChildProperties);
+            boxes[0].Raise("X");
+            Assert.False(old_child_changed);
 
             edited_path = null;
             consensus.ChildProperties["X"].ConsensusValue = 4;
