@@ -213,10 +213,10 @@ namespace Stingray.PropertyEditor
                     return;
 
                 foreach (var property_consensus in old)
-                    property_consensus.PropertyValuesChanged -= this.PropertyConsensusOnConsensusValueChanged;
+                    property_consensus.PropertyValuesChanged -= this.PropertyConsensusOnPropertyValuesChanged;
 
                 foreach (var property_consensus in value)
-                    property_consensus.PropertyValuesChanged += this.PropertyConsensusOnConsensusValueChanged;
+                    property_consensus.PropertyValuesChanged += this.PropertyConsensusOnPropertyValuesChanged;
 
                 this.RaisePropertyChanged(() => this.EditedObjectsPropertyConsensus);
             }
@@ -226,7 +226,7 @@ namespace Stingray.PropertyEditor
         /// The owner path is put in front here, so nested editors report full paths. For example,
         /// an owner "Mesh" and a path "Color" combine into one full path.
         /// </summary>
-        private void PropertyConsensusOnConsensusValueChanged(object sender, PropertyValuesChangedEventArgs args)
+        private void PropertyConsensusOnPropertyValuesChanged(object sender, PropertyValuesChangedEventArgs args)
         {
             var property_path = PropertyPathUtils.CombinePropertyPath(this.PropertyOwnerPath, args.PropertyPath);
             this.PropertyEditedSender.RaisePropertiesEdited(property_path, args.OldValues, args.NewValues);
